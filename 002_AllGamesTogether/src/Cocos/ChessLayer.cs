@@ -185,12 +185,12 @@ namespace AllGames_Together.Cocos
           // maps to board row 6 (7 - 1). Live chat shares one board orientation, so rows are used
           // as stored there.
           int movedY = user ? turn.MovedPiece[1] : 7 - turn.MovedPiece[1];
-          if (Game.MultiplayerVariant == MultiplayerVariant.Multiplayer_LiveChat)
+          if (Game.MultiplayerVariant == MultiplayerVariant.Local)
             movedY = turn.MovedPiece[1];
 
           int targetX = turn.SetPiece[0];
           int targetY = user ? turn.SetPiece[1] : 7 - turn.SetPiece[1];
-          if (Game.MultiplayerVariant == MultiplayerVariant.Multiplayer_LiveChat)
+          if (Game.MultiplayerVariant == MultiplayerVariant.Local)
             targetY = turn.SetPiece[1];
 
           var currentSpot = _chessSpots[movedX, movedY];
@@ -280,12 +280,12 @@ namespace AllGames_Together.Cocos
 
           int movedX = lastTurn.MovedPiece[0];
           int movedY = user ? lastTurn.MovedPiece[1] : 7 - lastTurn.MovedPiece[1];
-          if (Game.MultiplayerVariant == MultiplayerVariant.Multiplayer_LiveChat)
+          if (Game.MultiplayerVariant == MultiplayerVariant.Local)
             movedY = lastTurn.MovedPiece[1];
 
           int targetX = lastTurn.SetPiece[0];
           int targetY = user ? lastTurn.SetPiece[1] : 7 - lastTurn.SetPiece[1];
-          if (Game.MultiplayerVariant == MultiplayerVariant.Multiplayer_LiveChat)
+          if (Game.MultiplayerVariant == MultiplayerVariant.Local)
             targetY = lastTurn.SetPiece[1];
 
           ChessSpot currentSpot = _chessSpots[movedX, movedY];
@@ -366,7 +366,7 @@ namespace AllGames_Together.Cocos
       if (Game.LastTurn.IsUser && targetSpot.Position[1] == 7)
         return true;
 
-      if (!Game.LastTurn.IsUser && targetSpot.Position[1] == 0 && Game.MultiplayerVariant == MultiplayerVariant.Multiplayer_LiveChat)
+      if (!Game.LastTurn.IsUser && targetSpot.Position[1] == 0 && Game.MultiplayerVariant == MultiplayerVariant.Local)
         return true;
 
       return false;
@@ -375,7 +375,7 @@ namespace AllGames_Together.Cocos
     private async Task OnTouchesEndedTask(List<CCTouch> ccTouches, CCEvent ccEvent)
     {
       // Block if game has finished or a turn is still waiting for confirmation.
-      if (Game.Status != GameStatus.Pending || _unconfirmedTurn.Key != null)
+      if (Game.Status != GameStatus.ReadyToPlay || _unconfirmedTurn.Key != null)
       {
         return;
       }
@@ -643,7 +643,7 @@ namespace AllGames_Together.Cocos
     {
       ResetMoveable();
 
-      if (Game.Status == GameStatus.Pending && Turn == OneChessTurn.Move)
+      if (Game.Status == GameStatus.ReadyToPlay && Turn == OneChessTurn.Move)
       {
 
         var currentSpot = _chessSpots[SelectedChip[0], SelectedChip[1]];
@@ -898,7 +898,7 @@ namespace AllGames_Together.Cocos
       }
 
       // Remote play shows no name; local modes name the player whose turn it is.
-      sb.Append(Game.MultiplayerVariant == MultiplayerVariant.Multiplayer_Remote ? "." : $", {Game.LastTurn.GetName(Game)}.");
+      sb.Append(Game.MultiplayerVariant == MultiplayerVariant.Online ? "." : $", {Game.LastTurn.GetName(Game)}.");
 
       return sb.ToString();
     }

@@ -163,7 +163,7 @@ namespace AllGames_Together.Cocos
 			{
 				_lockRedo = true;
 
-				if (Game.Turns.Count > 0 && Game.Status == GameStatus.Active)
+				if (Game.Turns.Count > 0 && Game.Status == GameStatus.ReadyToPlay)
 				{
 					await MainLayer.Redo();
 				}
