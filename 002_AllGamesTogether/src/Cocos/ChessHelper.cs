@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using AllGames_Together.Enums;
-using AllGames_Together.Helper;
+using AllGamesLib.Enums;
+using AllGames_Together.Helpers;
 using AllGames_Together.Models;
 using AllGames_Together.Models.Turns;
 using CocosSharp;
