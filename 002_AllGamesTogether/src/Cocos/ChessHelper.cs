@@ -208,22 +208,27 @@ namespace AllGames_Together.Cocos
                 new[] {ChessFigures.Dame, ChessFigures.Turm}, board, user))
                 return true;
 
+            // A pawn checks from the diagonals in front of the king as seen from the pawn's side:
+            // above the user's king (y+1), below the opponent's king (y-1).
+            ChessFigures pawnAbove = user ? ChessFigures.Bauer : ChessFigures.Konig;
+            ChessFigures pawnBelow = user ? ChessFigures.Konig : ChessFigures.Bauer;
+
             //XPlusYPlus = Top Right
-            if (CheckSchachForLine(x, y, 1, 1, new[] {ChessFigures.Konig, ChessFigures.Bauer},
+            if (CheckSchachForLine(x, y, 1, 1, new[] {ChessFigures.Konig, pawnAbove},
                 new[] {ChessFigures.Dame, ChessFigures.Laufer}, board, user)) return true;
 
             //XMinusYPlus = Top Left
-            if (CheckSchachForLine(x, y, -1, 1, new[] {ChessFigures.Konig, ChessFigures.Bauer},
+            if (CheckSchachForLine(x, y, -1, 1, new[] {ChessFigures.Konig, pawnAbove},
                 new[] {ChessFigures.Dame, ChessFigures.Laufer}, board, user))
                 return true;
 
             //XPlusYMinus = Bottom Right
-            if (CheckSchachForLine(x, y, 1, -1, new[] {ChessFigures.Konig}, new[] {ChessFigures.Dame, ChessFigures.Laufer},
+            if (CheckSchachForLine(x, y, 1, -1, new[] {ChessFigures.Konig, pawnBelow}, new[] {ChessFigures.Dame, ChessFigures.Laufer},
                 board, user))
                 return true;
 
             //XMinusYMinus = Bottom Left
-            if (CheckSchachForLine(x, y, -1, -1, new[] {ChessFigures.Konig},
+            if (CheckSchachForLine(x, y, -1, -1, new[] {ChessFigures.Konig, pawnBelow},
                 new[] {ChessFigures.Dame, ChessFigures.Laufer}, board, user))
                 return true;
 
@@ -1002,9 +1007,8 @@ namespace AllGames_Together.Cocos
                 if (board[0, rochadeY].Figure != null && board[0, rochadeY].Figure.Type == ChessFigures.Turm &&
                     !FigureWasMoved(game, board[0, rochadeY].Position, user))
                 {
-                    // Long castling: columns 3 and 2 must be empty and safe for the king; column 1
-                    // is not tested for being empty.
-                    if (board[3, rochadeY].IsEmpty &&
+                    // Long castling: columns 3, 2 and 1 must be empty, and 3 and 2 safe for the king.
+                    if (board[1, rochadeY].IsEmpty && board[3, rochadeY].IsEmpty &&
                         !WouldCauseSchach(currentPosition, 3, rochadeY, false, false, false, board, user) &&
                         board[2, rochadeY].IsEmpty &&
                         !WouldCauseSchach(currentPosition, 2, rochadeY, true, false, false, board, user))
