@@ -15,7 +15,7 @@ namespace AllGames_Together.Models
         /// <summary>
         /// The turns as chess turns.
         /// </summary>
-        public new List<ChessTurn> Turns => base.Turns.Cast<ChessTurn>().ToList();
+        public new IReadOnlyList<ChessTurn> Turns => base.Turns.Cast<ChessTurn>().ToList();
 
         public ChessTurn LastTurnFromOpponentWithData => Turns.LastOrDefault(t => !t.IsUser && t.HasValidData);
 
