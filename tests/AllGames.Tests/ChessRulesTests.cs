@@ -173,5 +173,18 @@ namespace AllGames.Tests
 
             Assert.Equal(new[] { "4,7", "5,5", "6,6" }, f.Marked());
         }
+
+        [Fact]
+        public async Task Checkmate_NotWhenEnPassantEscapes()
+        {
+            // Black king h5 hemmed by its g6/h6 pawns and the f3 knight; g2-g4 checks, f4xg3 e.p. is the only reply.
+            var f = Local("6,0 5,2", "5,6 5,4", "7,1 7,2", "5,4 5,3", "0,1 0,2", "4,7 5,6", "0,2 0,3", "5,6 6,5",
+                "1,1 1,2", "6,5 7,4", "1,2 1,3", "6,6 6,5", "2,1 2,2", "7,6 7,5");
+
+            f.Move("6,1", "6,3");
+            await f.Scene.Confirm();
+
+            Assert.Equal(SpecialTurn.None, f.Game.Turns.Last().SpecialTurn);
+        }
     }
 }

@@ -829,6 +829,12 @@ namespace AllGames_Together.Cocos
     {
       ChessTurn chessTurn = (ChessTurn)Game.LastTurn;
 
+      // The positions are saved in this board's own orientation; MakeBoard mirrors them back
+      // for the opponent. They are stored before the status is judged, so that the opponent's
+      // en passant reply to this move is seen.
+      chessTurn.MovedPiece = _unconfirmedTurn.Key;
+      chessTurn.SetPiece = _unconfirmedTurn.Value;
+
       CocosGameStatus status = GetStatus();
 
 
@@ -843,10 +849,6 @@ namespace AllGames_Together.Cocos
           chessTurn.SpecialTurn = SpecialTurn.AcceptEven;
           goto case CocosGameStatus.Playable;
         case CocosGameStatus.Playable:
-          // The positions are saved in this board's own orientation; MakeBoard mirrors them back
-          // for the opponent.
-          chessTurn.MovedPiece = _unconfirmedTurn.Key;
-          chessTurn.SetPiece = _unconfirmedTurn.Value;
           if (_unconfirmedPromotion != ChessFigures.None)
           {
             chessTurn.TransformedPiece = _unconfirmedPromotion.ToString();
