@@ -138,11 +138,9 @@ namespace CocosSharp
     {
         public CCMoveTo(float duration, CCPoint position)
         {
-            Duration = duration;
             Position = position;
         }
 
-        public float Duration { get; }
         public CCPoint Position { get; }
 
         internal override void Finish(CCNode target)
@@ -266,10 +264,7 @@ namespace CocosSharp
     {
         public CCLayerColor(CCColor4B? color = null)
         {
-            Color = color ?? new CCColor4B(0, 0, 0, 0);
         }
-
-        public CCColor4B Color { get; }
     }
 
     public class CCScene : CCNode
@@ -287,12 +282,11 @@ namespace CocosSharp
         public CCSpriteFrame(string textureFilename, CCRect rect)
         {
             TextureFilename = textureFilename;
-            Rect = rect;
+            ContentSize = rect.Size;
         }
 
         public string TextureFilename { get; }
-        public CCRect Rect { get; }
-        public CCSize ContentSize => Rect.Size;
+        public CCSize ContentSize { get; }
     }
 
     /// <summary>

@@ -6,7 +6,7 @@ using DeviceMotion.Plugin.Abstractions;
 
 namespace DeviceMotion.Plugin.Abstractions
 {
-    public enum MotionSensorType { Accelerometer, Gyroscope, Magnetometer, Compass }
+    public enum MotionSensorType { Accelerometer }
 
     public enum MotionSensorDelay { Fastest, Game, Ui, Default }
 
