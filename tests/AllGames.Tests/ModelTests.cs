@@ -40,7 +40,7 @@ namespace AllGames.Tests
             var back = SerializeService.Deserialize<ChessGame>(SerializeService.Serialize(game));
 
             Assert.Equal(("g", GameStatus.Finished, MultiplayerVariant.Online), (back.Id, back.Status, back.MultiplayerVariant));
-            Assert.Equal(new[] { "Player 1 user 1", "Player 2 player2 3" }, back.Players.Select(p => $"{p.Username} {p.UserId} {p.AppVersion}"));
+            Assert.Equal(new[] { "Player 1 user 3", "Player 2 player2 3" }, back.Players.Select(p => $"{p.Username} {p.UserId} {p.AppVersion}"));
             var turns = back.Turns;
             Assert.Equal(2, turns.Count);
             var t = turns[0];

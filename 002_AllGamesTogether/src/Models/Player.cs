@@ -118,8 +118,7 @@ namespace AllGames_Together.Models
 
         public static Player FromUser()
         {
-            // The player built from the current user always gets AppVersion 1.
-            return new Player(User.Current.Username, User.Current.Id, 1);
+            return new Player(User.Current.Username, User.Current.Id, User.Current.AppVersion);
         }
 
         public static Player GetPlayer2()
