@@ -114,6 +114,7 @@ namespace AllGames.Tests
 
             await f.Scene.Confirm();
             Assert.Equal("Pferd", f.Game.Turns.Last().TransformedPiece);
+            Assert.Equal("Select your piece!, Player 1.", f.Status.Last());
             await f.Scene.Refresh(f.Game, false);
             Assert.Equal("WhitePferd", f.Figure("1,7"));
         }

@@ -600,6 +600,7 @@ namespace AllGames_Together.Cocos
     {
       DebugHelper.Log(chosedFigure);
       ResetPromotionLayer();
+      MustChoose = false;
       _unconfirmedPromotion = chosedFigure;
 
       // _unconfirmedTurn.Value is the target square of the pawn that is waiting to be promoted.
