@@ -516,12 +516,13 @@ namespace AllGames_Together.Cocos
                          board[xPlus, y].Figure.Type == ChessFigures.Bauer)
                 {
                     // Only the opponent's most recent move counts: it must be in the neighbouring
-                    // column and have moved more than one row, i.e. a double step, e.g. from row 6
-                    // to row 4.
+                    // column, have moved more than one row and landed on the pawn's square, i.e. a
+                    // double step, e.g. from row 6 to row 4. An online opponent's rows are mirrored.
                     ChessTurn lastTurn = user ? game.LastTurnFromOpponentWithData : game.LastTurnFromUserWithData;
                     // Bauer was now moved
                     if (lastTurn != null && lastTurn.MovedPiece[0] == xPlus && lastTurn.SetPiece[0] == xPlus &&
                         Math.Abs(lastTurn.SetPiece[1] - lastTurn.MovedPiece[1]) > 1 &&
+                        (lastTurn.IsUser || game.MultiplayerVariant == MultiplayerVariant.Local ? lastTurn.SetPiece[1] : 7 - lastTurn.SetPiece[1]) == y &&
                         !WouldCauseSchach(currentPosition, xPlus, posY, false, false, true, board, user))
                         result.Add(new[] {xPlus, posY});
                 }
@@ -544,6 +545,7 @@ namespace AllGames_Together.Cocos
                     // Bauer was now moved
                     if (lastTurn != null && lastTurn.MovedPiece[0] == xPlus && lastTurn.SetPiece[0] == xPlus &&
                         Math.Abs(lastTurn.SetPiece[1] - lastTurn.MovedPiece[1]) > 1 &&
+                        (lastTurn.IsUser || game.MultiplayerVariant == MultiplayerVariant.Local ? lastTurn.SetPiece[1] : 7 - lastTurn.SetPiece[1]) == y &&
                         !WouldCauseSchach(currentPosition, xPlus, posY, false, false, true, board, user))
                         result.Add(new[] {xPlus, posY});
                 }
