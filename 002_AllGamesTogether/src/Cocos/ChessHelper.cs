@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using AllGamesLib.Enums;
 using AllGames_Together.Helpers;
@@ -37,9 +38,7 @@ namespace AllGames_Together.Cocos
         /// <param name="game">General game data</param>
         /// <param name="user">Flag which represents if this calculation is for the user or the oppoent</param>
         /// <returns></returns>
-        internal abstract
-            System.Collections.Generic.List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game,
-                bool user);
+        internal abstract List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game, bool user);
 
         /// <summary>
         /// Flag which represents if an action of a figure would cause a 'Schach'
@@ -61,7 +60,7 @@ namespace AllGames_Together.Cocos
             // never merges two spots; when a castling rook spot coincides with a spot already
             // recorded, the first saved figure still gets restored because the same array
             // reference overwrites the same key with the value it had at the start.
-            var oldSituation = new System.Collections.Generic.Dictionary<int[], ChessFigure>();
+            var oldSituation = new Dictionary<int[], ChessFigure>();
 
             ChessSpot currentSpot = board[currentPosition[0], currentPosition[1]];
             ChessSpot possibleSpot = board[possiblePositionX, possiblePositionY];
@@ -297,10 +296,9 @@ namespace AllGames_Together.Cocos
         /// <param name="board">Current representation of the board with all spots and the placed figures</param>
         /// <param name="user">Flag which represents if this calculation is for the user or the oppoent</param>
         /// <returns></returns>
-        internal System.Collections.Generic.List<int[]> CheckDirectLines(int[] currentPosition, ChessSpot[,] board,
-            bool user)
+        internal List<int[]> CheckDirectLines(int[] currentPosition, ChessSpot[,] board, bool user)
         {
-            var result = new System.Collections.Generic.List<int[]>();
+            var result = new List<int[]>();
             int x = currentPosition[0];
             int y = currentPosition[1];
 
@@ -389,10 +387,9 @@ namespace AllGames_Together.Cocos
         /// <param name="board">Current representation of the board with all spots and the placed figures</param>
         /// <param name="user">Flag which represents if this calculation is for the user or the oppoent</param>
         /// <returns></returns>
-        internal System.Collections.Generic.List<int[]> CheckDiagonalLines(int[] currentPosition, ChessSpot[,] board,
-            bool user)
+        internal List<int[]> CheckDiagonalLines(int[] currentPosition, ChessSpot[,] board, bool user)
         {
-            var result = new System.Collections.Generic.List<int[]>();
+            var result = new List<int[]>();
             int x = currentPosition[0];
             int y = currentPosition[1];
 
@@ -467,11 +464,9 @@ namespace AllGames_Together.Cocos
         {
         }
 
-        internal override
-            System.Collections.Generic.List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game,
-                bool user)
+        internal override List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game, bool user)
         {
-            var result = new System.Collections.Generic.List<int[]>();
+            var result = new List<int[]>();
             int x = currentPosition[0];
             int y = currentPosition[1];
 
@@ -575,7 +570,6 @@ namespace AllGames_Together.Cocos
 
         internal ChessSpot(int[] position, ChessFigure figure)
         {
-            _needsRefresh = true;
             Position = position;
             // Each spot is 100 units wide with its centre used as screen location, e.g. position
             // (2,3) lies at (250,350).
@@ -710,7 +704,7 @@ namespace AllGames_Together.Cocos
                     Sprite = null;
                 }
 
-                CCSprite spot = null;
+                CCSprite sprite = null;
                 if (!IsEmpty)
                 {
                     // Opponent figures use black sprites and the user's use white, whatever colour
@@ -720,22 +714,22 @@ namespace AllGames_Together.Cocos
                     switch (Figure.Type)
                     {
                         case ChessFigures.Bauer:
-                            spot = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Bauer")));
+                            sprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Bauer")));
                             break;
                         case ChessFigures.Konig:
-                            spot = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Konig")));
+                            sprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Konig")));
                             break;
                         case ChessFigures.Turm:
-                            spot = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Turm")));
+                            sprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Turm")));
                             break;
                         case ChessFigures.Laufer:
-                            spot = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Laufer")));
+                            sprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Laufer")));
                             break;
                         case ChessFigures.Pferd:
-                            spot = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Pferd")));
+                            sprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Pferd")));
                             break;
                         case ChessFigures.Dame:
-                            spot = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Dame")));
+                            sprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith($"{color}Dame")));
                             break;
                         default:
                             // Reached only for a figure type with no sprite name mapping.
@@ -743,10 +737,10 @@ namespace AllGames_Together.Cocos
                     }
                 }
 
-                if (spot != null)
+                if (sprite != null)
                 {
-                    spot.Position = Location;
-                    Sprite = spot;
+                    sprite.Position = Location;
+                    Sprite = sprite;
                     Sprite.AnchorPoint = new CCPoint(0.5f, 0.5f);
                     // Z-order: highlight at 1, figure at 5, move marker at 10, so markers draw on
                     // top of figures and the highlight beneath them.
@@ -765,12 +759,10 @@ namespace AllGames_Together.Cocos
 
                 if (Activated)
                 {
-                    CCSprite activated =
-                        new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith("darklayer")))
-                        {
-                            Position = Location
-                        };
-                    ActivatedSprite = activated;
+                    ActivatedSprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith("darklayer")))
+                    {
+                        Position = Location
+                    };
                     ActivatedSprite.AnchorPoint = new CCPoint(0.5f, 0.5f);
                     parent.AddChild(ActivatedSprite, 1);
                 }
@@ -787,11 +779,10 @@ namespace AllGames_Together.Cocos
 
                 if (Moveable)
                 {
-                    CCSprite moveable = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith("move")))
+                    MoveableSprite = new CCSprite(sheet.Frames.Find(c => c.TextureFilename.StartsWith("move")))
                     {
                         Position = Location
                     };
-                    MoveableSprite = moveable;
                     MoveableSprite.AnchorPoint = new CCPoint(0.5f, 0.5f);
                     parent.AddChild(MoveableSprite, 10);
                 }
@@ -808,9 +799,7 @@ namespace AllGames_Together.Cocos
         {
         }
 
-        internal override
-            System.Collections.Generic.List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game,
-                bool user)
+        internal override List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game, bool user)
         {
             return CheckDirectLines(currentPosition, board, user);
         }
@@ -829,9 +818,7 @@ namespace AllGames_Together.Cocos
 
         internal override ChessFigures Type => ChessFigures.Laufer;
 
-        internal override
-            System.Collections.Generic.List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game,
-                bool user)
+        internal override List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game, bool user)
         {
             return CheckDiagonalLines(currentPosition, board, user);
         }
@@ -848,9 +835,7 @@ namespace AllGames_Together.Cocos
 
         internal override ChessFigures Type => ChessFigures.Dame;
 
-        internal override
-            System.Collections.Generic.List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game,
-                bool user)
+        internal override List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game, bool user)
         {
             var result = CheckDiagonalLines(currentPosition, board, user);
             result.AddRange(CheckDirectLines(currentPosition, board, user));
@@ -870,11 +855,9 @@ namespace AllGames_Together.Cocos
 
         internal override ChessFigures Type => ChessFigures.Pferd;
 
-        internal override
-            System.Collections.Generic.List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game,
-                bool user)
+        internal override List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game, bool user)
         {
-            var result = new System.Collections.Generic.List<int[]>();
+            var result = new List<int[]>();
             int x = currentPosition[0];
             int y = currentPosition[1];
 
@@ -964,7 +947,7 @@ namespace AllGames_Together.Cocos
         /// <param name="sequence">Array with coordinates (in this case the current position of the figure)</param>
         /// <param name="user">Flag which represents if this calculation is for the user or the oppoent</param>
         /// <returns>True when the given sequence (figure) was moved in the past or the current turn</returns>
-        private bool FigureWasMoved(ChessGame game, System.Collections.Generic.IEnumerable<int> sequence, bool user)
+        private bool FigureWasMoved(ChessGame game, IEnumerable<int> sequence, bool user)
         {
             foreach (ChessTurn turn in game.Turns)
             {
@@ -975,11 +958,9 @@ namespace AllGames_Together.Cocos
             return false;
         }
 
-        internal override
-            System.Collections.Generic.List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game,
-                bool user)
+        internal override List<int[]> MoveablePositions(int[] currentPosition, ChessSpot[,] board, ChessGame game, bool user)
         {
-            var result = new System.Collections.Generic.List<int[]>();
+            var result = new List<int[]>();
 
             int x = currentPosition[0];
             int y = currentPosition[1];
@@ -999,9 +980,9 @@ namespace AllGames_Together.Cocos
                     // Short castling: columns 5 and 6 must be empty; the king must not be attacked
                     // on the square it crosses (5) nor on the target (6), the latter tested with
                     // the rook moved to column 5.
-                    if ((board[5, rochadeY].IsEmpty) &&
+                    if (board[5, rochadeY].IsEmpty &&
                         !WouldCauseSchach(currentPosition, 5, rochadeY, false, false, false, board, user) &&
-                        (board[6, rochadeY].IsEmpty) &&
+                        board[6, rochadeY].IsEmpty &&
                         !WouldCauseSchach(currentPosition, 6, rochadeY, false, true, false, board, user))
                         result.Add(new[] {6, rochadeY});
                 }
