@@ -81,8 +81,7 @@ namespace AllGames_Together.Cocos
 
 
       sprite.AnchorPoint = new CCPoint(0, 0);
-      CCPoint point = new CCPoint(0, 0);
-      sprite.Position = point;
+      sprite.Position = new CCPoint(0, 0);
 
 
       AddChild(sprite, -100);
@@ -98,15 +97,15 @@ namespace AllGames_Together.Cocos
         {
           for (int j = 0; j < Columns; j++)
           {
-            ChessSpot figure = _chessSpots[i, j];
-            if (figure != null)
+            ChessSpot spot = _chessSpots[i, j];
+            if (spot != null)
             {
-              if (figure.MoveableSprite != null)
-                figure.MoveableSprite.RemoveFromParent();
-              if (figure.Sprite != null)
-                figure.Sprite.RemoveFromParent();
-              if (figure.ActivatedSprite != null)
-                figure.ActivatedSprite.RemoveFromParent();
+              if (spot.MoveableSprite != null)
+                spot.MoveableSprite.RemoveFromParent();
+              if (spot.Sprite != null)
+                spot.Sprite.RemoveFromParent();
+              if (spot.ActivatedSprite != null)
+                spot.ActivatedSprite.RemoveFromParent();
             }
           }
         }
@@ -153,8 +152,8 @@ namespace AllGames_Together.Cocos
           }
           else if (j == 1 || j == 6)
           {
-            bool isBoomFigure = j == 1;
-            _chessSpots[i, j] = new ChessSpot(new[] { i, j }, new ChessFigureBauer(isBoomFigure));
+            bool isUser = j == 1;
+            _chessSpots[i, j] = new ChessSpot(new[] { i, j }, new ChessFigureBauer(isUser));
           }
           else
           {
@@ -202,7 +201,7 @@ namespace AllGames_Together.Cocos
           {
             // Reference comparison on purpose: the board is rendered as it stood just before the
             // opponent's last turn and held for a second, so that turn can be seen being replayed.
-            if (lastTurnFromOpponent != null && (object)turn == (object)lastTurnFromOpponent)
+            if (lastTurnFromOpponent != null && turn == lastTurnFromOpponent)
             {
 
               RenderField();
@@ -221,8 +220,8 @@ namespace AllGames_Together.Cocos
                 // The user's pawns advance toward higher rows, so the passed pawn is one row lower
                 // (-1); the opponent's pawns advance the other way (+1).
                 var missingDirection = user ? -1 : 1;
-                var missingEnPassantFigure = _chessSpots[targetX, targetY + missingDirection];
-                missingEnPassantFigure.Figure = null;
+                var missingEnPassantSpot = _chessSpots[targetX, targetY + missingDirection];
+                missingEnPassantSpot.Figure = null;
               }
             }
 
@@ -256,12 +255,12 @@ namespace AllGames_Together.Cocos
 
             if (rochadehappend)
             {
-              var rochadeFigure = rochadeNeedsMovingLeft ? _chessSpots[0, movedY] : _chessSpots[7, movedY];
+              var rochadeStartSpot = rochadeNeedsMovingLeft ? _chessSpots[0, movedY] : _chessSpots[7, movedY];
               var rochadeTargetSpot = rochadeNeedsMovingLeft ? _chessSpots[3, movedY] : _chessSpots[5, movedY];
 
-              var rochadeFigureFigure = rochadeFigure.Figure;
-              rochadeFigure.Figure = null;
-              rochadeTargetSpot.Figure = rochadeFigureFigure;
+              var rochadeFigure = rochadeStartSpot.Figure;
+              rochadeStartSpot.Figure = null;
+              rochadeTargetSpot.Figure = rochadeFigure;
             }
           }
         }
@@ -269,8 +268,7 @@ namespace AllGames_Together.Cocos
 
       RenderField();
 
-      // Single & evaluates both sides, which is harmless here because both are plain reads.
-      if (Game.Turns.Count > 0 & animate)
+      if (Game.Turns.Count > 0 && animate)
       {
 
         ChessTurn lastTurn = (ChessTurn)Game.LastTurnWithData;
@@ -309,8 +307,8 @@ namespace AllGames_Together.Cocos
       {
         for (int j = 0; j < Columns; j++)
         {
-          ChessSpot figure = _chessSpots[i, j];
-          figure?.RefreshSprite(this, SpriteSheet);
+          ChessSpot spot = _chessSpots[i, j];
+          spot?.RefreshSprite(this, SpriteSheet);
         }
       }
     }
@@ -459,23 +457,23 @@ namespace AllGames_Together.Cocos
 
                     if (rochadehappend)
                     {
-                      var rochadeFigure = rochadeNeedsMovingLeft ? _chessSpots[0, selectedSpot.Position[1]] : _chessSpots[7, selectedSpot.Position[1]];
+                      var rochadeStartSpot = rochadeNeedsMovingLeft ? _chessSpots[0, selectedSpot.Position[1]] : _chessSpots[7, selectedSpot.Position[1]];
                       var rochadeTargetSpot = rochadeNeedsMovingLeft ? _chessSpots[3, selectedSpot.Position[1]] : _chessSpots[5, selectedSpot.Position[1]];
 
-                      _revertInfo[rochadeFigure.Position] = rochadeFigure.Figure;
+                      _revertInfo[rochadeStartSpot.Position] = rochadeStartSpot.Figure;
                       _revertInfo[rochadeTargetSpot.Position] = rochadeTargetSpot.Figure;
 
-                      var rochadeFigureFigure = rochadeFigure.Figure;
-                      var rochadeFigureSprite = rochadeFigure.Sprite;
+                      var rochadeFigure = rochadeStartSpot.Figure;
+                      var rochadeSprite = rochadeStartSpot.Sprite;
 
-                      rochadeFigure.Figure = null;
-                      rochadeFigure.Sprite = null;
+                      rochadeStartSpot.Figure = null;
+                      rochadeStartSpot.Sprite = null;
 
 
-                      rochadeTargetSpot.Figure = rochadeFigureFigure;
-                      rochadeTargetSpot.Sprite = rochadeFigureSprite;
+                      rochadeTargetSpot.Figure = rochadeFigure;
+                      rochadeTargetSpot.Sprite = rochadeSprite;
 
-                      await MoveChip(rochadeFigureSprite, rochadeTargetSpot.Location);
+                      await MoveChip(rochadeSprite, rochadeTargetSpot.Location);
                     }
                   }
 
@@ -487,16 +485,13 @@ namespace AllGames_Together.Cocos
                     if (enpassant)
                     {
 
-                      // This works out to selectedSpot.Position[1], the mover's starting row. For
-                      // example, a pawn moving from row 4 to row 5 takes the pawn on row 4 of the
-                      // target column.
-                      var missingDirection = targetSpot.Position[1] - (targetSpot.Position[1] - selectedSpot.Position[1]);
+                      // The passed pawn stands on the mover's starting row. For example, a pawn
+                      // moving from row 4 to row 5 takes the pawn on row 4 of the target column.
+                      var missingEnPassantSpot = _chessSpots[targetSpot.Position[0], selectedSpot.Position[1]];
+                      _revertInfo[missingEnPassantSpot.Position] = missingEnPassantSpot.Figure;
 
-                      var missingEnPassantFigure = _chessSpots[targetSpot.Position[0], missingDirection];
-                      _revertInfo[missingEnPassantFigure.Position] = missingEnPassantFigure.Figure;
-
-                      missingEnPassantFigure.Figure = null;
-                      missingEnPassantFigure.RefreshSprite(this, SpriteSheet);
+                      missingEnPassantSpot.Figure = null;
+                      missingEnPassantSpot.RefreshSprite(this, SpriteSheet);
                     }
 
                     // Check if bauer needs to transform itself 
@@ -729,8 +724,8 @@ namespace AllGames_Together.Cocos
     private async Task MoveChip(CCSprite sprite, CCPoint targetPoint)
     {
       double distance =
-      Math.Abs(Math.Sqrt(Math.Pow(targetPoint.X - sprite.PositionX, 2) +
-      Math.Pow(targetPoint.Y - sprite.PositionY, 2)));
+      Math.Sqrt(Math.Pow(targetPoint.X - sprite.PositionX, 2) +
+      Math.Pow(targetPoint.Y - sprite.PositionY, 2));
 
       // The duration scales with distance, so every move runs at 600 px/s. For example, 300 px
       // takes 0.5 s, and a zero distance finishes at once.
