@@ -21,9 +21,9 @@ namespace AllGames_Together.Cocos
 		{
 			Callback = callback;
 
-			var touchListener = new CCEventListenerKeyboard();
-			touchListener.OnKeyReleased += OnKeyReleased;
-			AddEventListener(touchListener);
+			var keyListener = new CCEventListenerKeyboard();
+			keyListener.OnKeyReleased += OnKeyReleased;
+			AddEventListener(keyListener);
 
 			Game = game;
 			AddAppropiateLayer();
@@ -120,7 +120,7 @@ namespace AllGames_Together.Cocos
 			}
 		}
 
-		private Nullable<GameStatus> _lastGameStatus;
+		private GameStatus? _lastGameStatus;
 		private int _lastTurnCount;
 		public async Task Refresh(CocosGame cocosGame, bool animate)
 		{
