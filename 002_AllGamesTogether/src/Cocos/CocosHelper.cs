@@ -17,8 +17,7 @@ namespace AllGames_Together.Cocos
             // name is the enum member name.
             if (Models.User.Current.Sound)
                 CCAudioEngine.SharedEngine.PlayEffect(effect.ToString(), false);
-            // The non-short-circuit & still gives false unless both flags are set.
-            if(Models.User.Current.Vibrate & allowVibrate)
+            if(Models.User.Current.Vibrate && allowVibrate)
                 gameActivty.Vibrate();
         }
 
