@@ -45,8 +45,7 @@ namespace AllGamesLib.MarkupExtensions
             // A new ResourceManager is built on every call, with the same base name as
             // AppResources.ResourceManager.
             ResourceManager resmgr = new ResourceManager("AllGamesLib.AppResources", typeof(AppResources).GetTypeInfo().Assembly);
-            string translation;
-            translation = resmgr.GetString(Text, ci);
+            string translation = resmgr.GetString(Text, ci);
             // Keys with no entry for the culture or its fallbacks show the raw key text.
             if (translation == null)
                 translation = Text; // Default translation
