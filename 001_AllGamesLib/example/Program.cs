@@ -1,4 +1,4 @@
-// The library's jobs on chosen input: AddSorted, BoolToGridLengthConverter, TranslateExtension
+// The library at work on chosen input: AddSorted, BoolToGridLengthConverter, TranslateExtension
 // and ImageSourceConverter, with the phone platform's stand-in set up first.
 using System;
 using System.Collections.ObjectModel;

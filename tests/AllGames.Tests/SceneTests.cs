@@ -11,7 +11,7 @@ using Xunit;
 
 namespace AllGames.Tests
 {
-    /// <summary>The scene's jobs as the screen uses them.</summary>
+    /// <summary>The scene as the screen uses it.</summary>
     public class SceneTests
     {
         [Fact]
