@@ -1,8 +1,9 @@
 // The start of the program: it plays the phone's part (screen, taps, buttons, vibration, storage)
-// in a terminal. It uses the real classes of 001 and 002 and the stand-ins of stubs/; it holds NO
-// game logic that 002 already has. It runs OneScene with itself as the screen (IGameActivty), reads
-// commands from stdin and prints the board from the engine's node tree after each.
-// Start: dotnet run --project 003_Terminal -- --game game.json --user user.json
+// in a terminal. It uses the real classes of AllGamesLib and AllGamesTogether and the stand-ins of
+// stubs/; it holds no game logic that AllGamesTogether already has. It runs OneScene with itself as
+// the screen (IGameActivty), reads commands from stdin and prints the board from the engine's node
+// tree after each.
+// Start: dotnet run --project AllGames.Terminal -- --game game.json --user user.json
 using System;
 using System.Collections.Generic;
 using System.Globalization;
